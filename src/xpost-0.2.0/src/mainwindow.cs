@@ -1,0 +1,35 @@
+using System;
+using Gtk;
+using System.Reflection;
+
+namespace XPost 
+{
+    public class MainWindow : Window 
+    {
+            public MainWindow (string filename) : base ("XPost") {
+
+                XPostUser xpu;
+                if (filename == null || filename.Equals ("")) {
+                    xpu = new XPostUser();
+                } else {
+                    xpu = XPostUser.load (filename);
+                }
+
+                PostView ptg = new PostView (xpu);
+                Add (ptg);
+
+            	Icon = new Gdk.Pixbuf ((Assembly) null, "xposticon32.ico");
+
+                Destroyed += new EventHandler (OnDeleteEvent);
+                Title = "XPost";
+                Visible = true;
+                
+                ShowAll();
+            }
+
+            protected void OnDeleteEvent (object sender, EventArgs a) {
+                Application.Quit();
+            }
+    }
+
+}

@@ -1,0 +1,15 @@
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+
+namespace XPost
+{
+    public class TrustAllCertificatesPolicy : ICertificatePolicy
+    {
+        public TrustAllCertificatesPolicy()
+        {
+        }
+        public bool CheckValidationResult (ServicePoint sp, X509Certificate cert, WebRequest req, int problem) {
+            return problem == 0;
+        }
+    }
+}
