@@ -196,7 +196,7 @@ namespace XPost
 			for (int x = 0; x < xpu.blogUsers.Count ; x++)
 			{
 				BlogUser bu = (BlogUser) xpu.blogUsers[x];
-				Object[] o = {new Gdk.Pixbuf (bu.imageFilename), bu.username, bu.blogTypeName (), bu};
+				object[] o = {new Gdk.Pixbuf (bu.imageFilename), bu.username, bu.blogTypeName (), bu};
 				users.AppendValues (o);
 			}
 			

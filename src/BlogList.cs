@@ -63,7 +63,7 @@ namespace XPost
 			for (int x = 0; x < blogs.Count ; x++)
 			{
 				Blog b = (Blog) blogs[x];
-				Object[] o = {false, new Gdk.Pixbuf (b.imageFilename), b.shortName (), b};
+				object[] o = {false, new Gdk.Pixbuf (b.imageFilename), b.shortName (), b};
 				selectedBlogs.AppendValues (o);
 			}
 		}
@@ -86,7 +86,7 @@ namespace XPost
 			for (int x = 0; x < blogs.Count ; x++)
 			{
 				Blog b = (Blog) blogs[x];
-				Object[] o = {false, new Gdk.Pixbuf (b.imageFilename), b.shortName (), b};
+				object[] o = {false, new Gdk.Pixbuf (b.imageFilename), b.shortName (), b};
 				selectedBlogs.AppendValues (o);
 			}
 		}

@@ -40,6 +40,7 @@ namespace XPost
 			}
 			
 			System.Console.WriteLine (String.Concat ("Status Code: ", response.StatusCode));
+			response.Close ();
 			
 			if ((int)response.StatusCode == 201)
 			{

@@ -73,6 +73,7 @@ namespace XPost
 						break;
 					}
 				}
+				response.Close ();
 				if (blogs == null)
 				{
 					this.populateBlogList ();
@@ -80,6 +81,7 @@ namespace XPost
 				
 				return true;
 			}
+			response.Close ();
 			// auth fails
 			return false;
 		}
@@ -170,6 +172,7 @@ namespace XPost
 				}
 			}
 			while (xml.Read());
+			response.Close ();
 			
 			this.blogs = blogs;
 		}

@@ -91,7 +91,10 @@ namespace XPost
 			do
 			{
 				if (xr.Value.Equals ("anum"))
+				{
+					wr.Close ();
 					return true;
+				}
 			}
 			while (xr.Read ());
 			

@@ -68,7 +68,7 @@ namespace XPost
 
 			Console.WriteLine("Built request");
 
-			req.GetResponse();
+			req.GetResponse().Close();
 
 			Console.WriteLine("Request done");
 
@@ -111,6 +111,7 @@ namespace XPost
 			StreamReader reader = new StreamReader(viewstateres.GetResponseStream());
 
 			string responsestr = reader.ReadToEnd();
+			viewstateres.Close();
 
 			Regex vs = new Regex("__VIEWSTATE\" value=\"(.*)\"");
 
@@ -165,6 +166,7 @@ namespace XPost
 					userid = int.Parse(cs[i].Value);
 				}
 			}
+			response.Close();
 
 			if ((int)response.StatusCode == 302 || response.ResponseUri.ToString().Equals("http://dash.xanga.com/"))
 			{

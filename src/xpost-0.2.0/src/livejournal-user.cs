@@ -79,7 +79,6 @@ namespace XPost {
 		wr.WriteEndElement();
 		wr.WriteEndElement();
 		wr.WriteEndElement();
-		wr.WriteEndElement();
 		wr.Close();
 
 		WebResponse resp = req.GetResponse();
@@ -109,6 +108,7 @@ namespace XPost {
             }
 
             } while (reader.Read()); 
+            resp.Close();
 
             if (accessgranted) {
                 newblogs.Add (new LivejournalBlog(this, username));
@@ -145,6 +145,7 @@ namespace XPost {
 
             do {
                 if (reader.Value.Length > 3 && reader.Value.Substring(0,3) == "c0:") {
+                    resp.Close();
                     return reader.Value;
                 }
             } while (reader.Read());
@@ -159,6 +160,10 @@ namespace XPost {
 		
 		public override ArrayList getBlogs() {
 		    return blogs;
+		}
+
+		public override string ToString() {
+		    return "(Livejournal) " + username;
 		}
 
 		public override string xmlSerialize () {

@@ -73,6 +73,7 @@ namespace XPost {
                     resp = (HttpWebResponse) we.Response;
                     Console.WriteLine (resp.StatusCode);
                     Console.WriteLine (new StreamReader(resp.GetResponseStream()).ReadToEnd());
+                    resp.Close();
                     return false;
                 }
                 XmlTextReader rtr = new XmlTextReader (resp.GetResponseStream());
@@ -99,6 +100,7 @@ namespace XPost {
                         if (!rtr.Value.Equals("")) blogname = rtr.Value;
                     }
                 } while (rtr.Read());
+                resp.Close();
 		
                 return blogs.Count>0;
 	    }
