@@ -59,10 +59,10 @@ namespace XPost
 			string post = "";
 			
 			post = "<entry xmlns='http://www.w3.org/2005/Atom'>";
-			post = post + "<title type='text'>" + subject + "</title>";
-			post = post + "<content type='xhtml'>" + body + "</content>";
-			post = post + "<author><name>" + ((BloggerUser) parent).realname + "</name>";
-			post = post + "<email>" + parent.username + "</email></author></entry>";
+			post = post + "<title type='text'>" + System.Security.SecurityElement.Escape (subject) + "</title>";
+			post = post + "<content type='html'>" + System.Security.SecurityElement.Escape (body) + "</content>";
+			post = post + "<author><name>" + System.Security.SecurityElement.Escape (((BloggerUser) parent).realname) + "</name>";
+			post = post + "<email>" + System.Security.SecurityElement.Escape (parent.username) + "</email></author></entry>";
 			
 			return post;
 		}

@@ -12,7 +12,7 @@ namespace XPost
 		public string realname = "";
 		
 		public const string authaddr = "https://www.google.com/accounts/ClientLogin";
-		public const string bloglisturl = "http://www.blogger.com/feeds/default/blogs";
+		public const string bloglisturl = "https://www.blogger.com/feeds/default/blogs";
 		
 		public BloggerUser(string username, string password) : base(username, password)
 		{	
@@ -58,6 +58,8 @@ namespace XPost
 			{
 				response = (HttpWebResponse) we.Response;
 			}
+			if (response == null)
+				return false;
 			
 			if ((int)response.StatusCode == 200)
 			{
@@ -157,7 +159,7 @@ namespace XPost
 					{
 						href = xml.GetAttribute ("href");
 						href = href.Substring (href.LastIndexOf('/')+1);
-						href = "http://www.blogger.com/feeds/"+href+"/posts/default";
+						href = "https://www.blogger.com/feeds/"+href+"/posts/default";
 					}
 				}
 				else if (inEntry &&
@@ -179,7 +181,7 @@ namespace XPost
 		
 		override public string xmlSerialize ()
 		{
-			return "<user><type>Blogger</type><username>"+username+"</username><password>"+password+"</password></user>";
+			return "<user><type>Blogger</type><username>"+System.Security.SecurityElement.Escape (username)+"</username><password>"+System.Security.SecurityElement.Escape (password)+"</password></user>";
 		}
 		
 		override public void setUserInfo (string username, string password)

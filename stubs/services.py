@@ -11,9 +11,11 @@ host, signed by a certificate authority made at start.
 Accounts, blogs and communities come from ACCOUNTS.json. DIR gets ca.pem (the
 authority to trust), posts.txt (every accepted post, a line each: address, blog,
 subject, body, tab-separated, with backslash, tab and newline escaped) and, once
-it is ready, port."""
+it is ready, port. An address it holds no MetaWeblog server for gets no answer:
+the connection is closed, as by a server that drops it."""
 import hashlib, json, os, re, secrets, ssl, subprocess, sys, threading
 import xmlrpc.client
+from xml.etree import ElementTree
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
@@ -143,6 +145,9 @@ class Handler(BaseHTTPRequestHandler):
             return self.blogger(address, url, body)
         if url.netloc in ("www.xanga.com", "dash.xanga.com"):
             return self.xanga(address, url, form)
+        if address != "http://www.livejournal.com/interface/xmlrpc" and address not in accounts["metaweblog"]:
+            self.close_connection = True
+            return
         params, method = xmlrpc.client.loads(body)
         handler = livejournal if address == "http://www.livejournal.com/interface/xmlrpc" else metaweblog
         self.answer(200, xmlrpc_reply(handler(address, method, params)), [("Content-Type", "text/xml")])
@@ -172,9 +177,12 @@ class Handler(BaseHTTPRequestHandler):
         blog = re.fullmatch(r"/feeds/(\w+)/posts/default", url.path)
         if self.command != "POST" or blog is None or blog.group(1) not in [b["id"] for b in user["blogs"]]:
             return self.answer(404, "Not found")
-        title = re.search(r"<title[^>]*>(.*?)</title>", body, re.S)
-        content = re.search(r"<content[^>]*>(.*)</content>", body, re.S)
-        keep(address, blog.group(1), title.group(1) if title else "", content.group(1) if content else "")
+        try:
+            entry = ElementTree.fromstring(body)
+        except ElementTree.ParseError:
+            return self.answer(400, "Invalid XML")
+        atom = "{http://www.w3.org/2005/Atom}"
+        keep(address, blog.group(1), entry.findtext(atom + "title", ""), entry.findtext(atom + "content", ""))
         self.answer(201, body, [("Content-Type", "application/atom+xml")])
 
     def xanga(self, address, url, form):

@@ -20,13 +20,18 @@ namespace XPost.Tests
 			CollectionAssert.AreEquivalent (blogs, BlogNames ());
 			CollectionAssert.Contains (Rows (Opened (typeof (AccountManagementWindow)), 1), username);
 
-			string subject = type + " news " + DateTime.Now.Ticks;
+			// the password's markup characters are saved so that the next start reads them back
+			End ();
+			Open ();
+			CollectionAssert.AreEquivalent (blogs, BlogNames ());
+
+			string subject = type + " news & views " + DateTime.Now.Ticks;
 			foreach (string blog in blogs)
 				Tick (blog);
-			string status = Submit (subject, "Hello, " + type);
+			string status = Submit (subject, "Hello & welcome, " + type);
 			string subjectSent = type == "Xanga" ? "" : subject;
 			foreach (string id in ids)
-				CollectionAssert.Contains (Posts (), address.Replace ("{0}", id) + "\t" + id + "\t" + subjectSent + "\tHello, " + type + Util.getFooter ());
+				CollectionAssert.Contains (Posts (), address.Replace ("{0}", id) + "\t" + id + "\t" + subjectSent + "\tHello & welcome, " + type + Util.getFooter ());
 			foreach (string blog in blogs)
 				StringAssert.Contains ("\nSuccess: " + blog, status);
 		}
@@ -34,7 +39,7 @@ namespace XPost.Tests
 		[Test]
 		public void LivejournalAccountPostsToJournalAndCommunities ()
 		{
-			AddAndPost ("Livejournal", "ljwriter", "lj-secret", null,
+			AddAndPost ("Livejournal", "ljwriter", "lj<&secret", null,
 				new string[] {"ljcommunity (ljwriter)", "ljfriends (ljwriter)", "ljwriter (ljwriter)"},
 				"http://www.livejournal.com/interface/xmlrpc", new string[] {"ljcommunity", "ljfriends", "ljwriter"});
 		}
@@ -42,36 +47,36 @@ namespace XPost.Tests
 		[Test]
 		public void BloggerAccountPostsToEachBlogOfTheFeed ()
 		{
-			AddAndPost ("Blogger", "writer@gmail.example", "g-secret", null,
+			AddAndPost ("Blogger", "writer@gmail.example", "g<&secret", null,
 				new string[] {"Morning Notes (writer@gmail.example)", "Evening Notes (writer@gmail.example)"},
-				"http://www.blogger.com/feeds/{0}/posts/default", new string[] {"1001", "1002"});
+				"https://www.blogger.com/feeds/{0}/posts/default", new string[] {"1001", "1002"});
 		}
 
 		[Test]
 		public void XangaAccountPosts ()
 		{
-			AddAndPost ("Xanga", "xwriter", "x-secret", null, new string[] {"Xanga (xwriter)"},
+			AddAndPost ("Xanga", "xwriter", "x<&secret", null, new string[] {"Xanga (xwriter)"},
 				"http://www.xanga.com/private/xtools/xtoolsclassic.aspx?plain=1", new string[] {"xwriter"});
 		}
 
 		[Test]
 		public void MetaweblogAccountPosts ()
 		{
-			AddAndPost ("Metaweblog", "mwriter", "m-secret", "http://mt.example.org/mt-xmlrpc.cgi",
+			AddAndPost ("Metaweblog", "mwriter", "m<&secret", "http://mt.example.org/mt-xmlrpc.cgi",
 				new string[] {"Movable Notes (mwriter)"}, "http://mt.example.org/mt-xmlrpc.cgi", new string[] {"7"});
 		}
 
 		[Test]
 		public void WordpressAccountPostsThroughXmlrpcPhp ()
 		{
-			AddAndPost ("Wordpress", "wwriter", "w-secret", "http://wp.example.org/blog/",
+			AddAndPost ("Wordpress", "wwriter", "w<&secret", "http://wp.example.org/blog/",
 				new string[] {"Press Notes (wwriter)"}, "http://wp.example.org/blog/xmlrpc.php", new string[] {"1"});
 		}
 
 		[Test]
 		public void WindowsLiveAccountPostsOverHttps ()
 		{
-			AddAndPost ("Windows Live", "livewriter", "s-secret", null, new string[] {"Live Notes (livewriter)"},
+			AddAndPost ("Windows Live", "livewriter", "s<&secret", null, new string[] {"Live Notes (livewriter)"},
 				"https://storage.msn.com/storageservice/MetaWeblog.rpc", new string[] {"MyBlog"});
 		}
 
@@ -82,19 +87,16 @@ namespace XPost.Tests
 			string[,] refused = {
 				{"Livejournal", "ljwriter", "wrong", null},
 				{"Blogger", "writer@gmail.example", "wrong", null},
+				{"Xanga", "xwriter", "wrong", null},
 				{"Metaweblog", "mwriter", "wrong", "http://mt.example.org/mt-xmlrpc.cgi"},
-				{"Metaweblog", "mwriter", "m-secret", ""}};
+				{"Metaweblog", "mwriter", "m<&secret", ""},
+				{"Metaweblog", "mwriter", "m<&secret", "http://offline.example.org/xmlrpc.php"}};
 			for (int i = 0; i < refused.GetLength (0); i++)
 			{
 				AddAccountWindow aaw = Validate (refused[i, 0], refused[i, 1], refused[i, 2], refused[i, 3]);
 				Assert.IsFalse (ButtonOf (aaw, "Add Account").Sensitive, refused[i, 0] + " " + refused[i, 2]);
 				ButtonOf (aaw, "Cancel").Click ();
 			}
-
-			// Xanga's sign-in can't tell a refusal, so the account is added; its post fails
-			ButtonOf (Validate ("Xanga", "xwriter", "wrong", null), "Add Account").Click ();
-			Tick ("Xanga (xwriter)");
-			Assert.AreEqual ("\nFailure: Xanga (xwriter)", Submit ("Not signed in", "Nothing"));
 		}
 
 		[Test]

@@ -8,9 +8,9 @@ namespace XPost.Tests
 	[TestFixture]
 	public class WindowTests : Harness
 	{
-		const string metaweblog = "<user><type>Metaweblog</type><username>mwriter</username><password>m-secret</password>"
+		const string metaweblog = "<user><type>Metaweblog</type><username>mwriter</username><password>m&lt;&amp;secret</password>"
 			+ "<posturl>http://mt.example.org/mt-xmlrpc.cgi</posturl></user>";
-		const string livejournal = "<user><type>Livejournal</type><username>ljwriter</username><password>lj-secret</password></user>";
+		const string livejournal = "<user><type>Livejournal</type><username>ljwriter</username><password>lj&lt;&amp;secret</password></user>";
 
 		static string SaveFile (bool newlines, bool footer, string users)
 		{

@@ -118,6 +118,7 @@ namespace XPost
 			try
 			{
 				HttpWebResponse hwr =  (HttpWebResponse) request.GetResponse ();
+				hwr.Close ();
 			}
 			catch (System.Net.WebException we)
 			{
@@ -127,6 +128,7 @@ namespace XPost
 				 * legit exceptions can be looked for later.
 				 */
 				HttpWebResponse hwr = (HttpWebResponse) we.Response;
+				hwr.Close ();
 				
 				if (hwr.StatusCode != HttpStatusCode.OK)
 					return false;
@@ -142,7 +144,7 @@ namespace XPost
 			request.Method = "POST";
 			request.ContentType = "application/x-www-form-urlencoded";
 			request.AllowAutoRedirect = true;
-			request.UserAgent = "GtK#Mono-XPost/0.01\r\nauthor@mail.example";
+			request.UserAgent = "GtK#Mono-XPost/0.01 author@mail.example";
 			
 			StreamWriter sw = new StreamWriter (request.GetRequestStream());
 			sw.Write("mode=getchallenge");
@@ -168,10 +170,12 @@ namespace XPost
 				{
 					if (line.StartsWith ("challenge:"))
 					{
+						hwr.Close ();
 						return (line.Split(':'))[1];
 					}
 				}
 			}
+			hwr.Close ();
 			
 			return "";
 		}
@@ -198,7 +202,7 @@ namespace XPost
 		
 		public override string xmlSerialize ()
 		{
-			return "<user><type>Livejournal</type><username>"+username+"</username><password>"+password+"</password></user>";
+			return "<user><type>Livejournal</type><username>"+System.Security.SecurityElement.Escape (username)+"</username><password>"+System.Security.SecurityElement.Escape (password)+"</password></user>";
 		}
 		
 		public override string blogTypeName()

@@ -36,9 +36,9 @@ namespace XPost
         {	
 	    return "<user>" +
 		    "<type>Wordpress</type>" +
-		    "<username>" + username + "</username>" +
-		    "<password>" + password + "</password>" +
-		    "<posturl>" + posturl + "</posturl>" + 
+		    "<username>" + System.Security.SecurityElement.Escape(username) + "</username>" +
+		    "<password>" + System.Security.SecurityElement.Escape(password) + "</password>" +
+		    "<posturl>" + System.Security.SecurityElement.Escape(posturl) + "</posturl>" + 
 		    "</user>";
         }
 

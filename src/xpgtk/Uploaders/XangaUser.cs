@@ -175,7 +175,7 @@ namespace XPost
 			else
 			{
 				Console.WriteLine("Wrong response code: " + response.StatusCode);
-				return true;
+				return false;
 			}
 		}
 
@@ -183,8 +183,8 @@ namespace XPost
 		{	
 			return "<user>" +
 				"<type>Xanga</type>" +
-				"<username>" + username + "</username>" +
-				"<password>" + password + "</password>" + 
+				"<username>" + System.Security.SecurityElement.Escape(username) + "</username>" +
+				"<password>" + System.Security.SecurityElement.Escape(password) + "</password>" + 
 				"</user>";
 		}
 

@@ -93,8 +93,8 @@ namespace XPost {
                 }
 
 		public override string xmlSerialize () {
-		    return "<user><type>Myspace</type><username>" + username + "</username>" +
-			   "<password>" + password + "</password></user>";
+		    return "<user><type>Myspace</type><username>" + System.Security.SecurityElement.Escape (username) + "</username>" +
+			   "<password>" + System.Security.SecurityElement.Escape (password) + "</password></user>";
 		}
 		
                 public static MyspaceUser xmlDeserialize (XmlTextReader xtr) {

@@ -149,6 +149,7 @@ namespace XPost {
                     return reader.Value;
                 }
             } while (reader.Read());
+            resp.Close();
 
             return null;
 		}
@@ -168,8 +169,8 @@ namespace XPost {
 
 		public override string xmlSerialize () {
 		    return "<user><type>Livejournal</type>" +
-			   "<username>" + username + "</username>" +
-			   "<password>" + password + "</password></user>";
+			   "<username>" + System.Security.SecurityElement.Escape (username) + "</username>" +
+			   "<password>" + System.Security.SecurityElement.Escape (password) + "</password></user>";
 		}
 		
 		public static LivejournalUser xmlDeserialize (XmlTextReader xtr) {

@@ -14,8 +14,8 @@ namespace XPost {
 
 		public override string xmlSerialize () {
 		    return "<user><type>Livespaces</type>" +
-			   "<username>" + username + "</username>" +
-			   "<password>" + password + "</password></user>";
+			   "<username>" + System.Security.SecurityElement.Escape (username) + "</username>" +
+			   "<password>" + System.Security.SecurityElement.Escape (password) + "</password></user>";
 		}
 
                 public override string blogTypeName() {

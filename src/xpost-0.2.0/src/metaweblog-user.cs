@@ -71,6 +71,7 @@ namespace XPost {
                     resp = (HttpWebResponse) req.GetResponse();
                 } catch (WebException we) {
                     resp = (HttpWebResponse) we.Response;
+                    if (resp == null) return false;
                     Console.WriteLine (resp.StatusCode);
                     Console.WriteLine (new StreamReader(resp.GetResponseStream()).ReadToEnd());
                     resp.Close();
@@ -111,9 +112,9 @@ namespace XPost {
             
             public override string xmlSerialize () {
                 return "<user><type>Metaweblog</type>" +
-                       "<username>" + username + "</username>" +
-                       "<password>" + password + "</password>" +
-                       "<posturl>" + posturl + "</posturl></user>";
+                       "<username>" + System.Security.SecurityElement.Escape (username) + "</username>" +
+                       "<password>" + System.Security.SecurityElement.Escape (password) + "</password>" +
+                       "<posturl>" + System.Security.SecurityElement.Escape (posturl) + "</posturl></user>";
             }
 
             public override string blogTypeName() {

@@ -27,7 +27,7 @@ namespace XPost {
 
                 public static string getPostBody (XPostUser xpu, string basebody) {
                     if (xpu.replaceNewlines) {
-			basebody = basebody.Replace (Environment.NewLine, "<br />");
+			basebody = basebody.Replace ("\n", "<br />");
                     }
                     if (xpu.showFooter) {
 			basebody += getFooter();
