@@ -37,7 +37,7 @@ namespace XPost
 			Type[] columntypes = {typeof (Gdk.Pixbuf), typeof (string), typeof (string), typeof (BlogUser)};
 			users = new ListStore (columntypes);
 			
-			TreeView view = new TreeView ((TreeModel) users);
+			TreeView view = new TreeView (users);
 			
 			view.AppendColumn ("Icon", new CellRendererPixbuf (), "pixbuf", 0);
 			view.AppendColumn ("Username", new CellRendererText (), "text", 1);

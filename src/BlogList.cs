@@ -23,7 +23,7 @@ namespace XPost
 			Type[] columntypes = {typeof (bool), typeof (Gdk.Pixbuf), typeof (string), typeof (Blog)};
 			selectedBlogs = new ListStore (columntypes);
 			
-			TreeView tv = new TreeView ((TreeModel) selectedBlogs);
+			TreeView tv = new TreeView (selectedBlogs);
 			
 			CellRendererToggle okToggle = new CellRendererToggle ();
 			
@@ -95,7 +95,7 @@ namespace XPost
 		{
 			TreeIter iter;
 			
-			if (selectedBlogs.GetIter (out iter, new TreePath (t.Path)) == true)
+			if (selectedBlogs.GetIter (out iter, new TreePath (t.Path)))
 			{
 				bool b = (bool) selectedBlogs.GetValue (iter, 0);
 				selectedBlogs.SetValue (iter, 0, !b);

@@ -42,7 +42,7 @@ namespace XPost
 			System.Console.WriteLine (String.Concat ("Status Code: ", response.StatusCode));
 			response.Close ();
 			
-			if ((int)response.StatusCode == 201)
+			if (response.StatusCode == HttpStatusCode.Created)
 			{
 				return true;
 			}
@@ -56,9 +56,7 @@ namespace XPost
 		
 		string buildPost (string subject, string body)
 		{
-			string post = "";
-			
-			post = "<entry xmlns='http://www.w3.org/2005/Atom'>";
+			string post = "<entry xmlns='http://www.w3.org/2005/Atom'>";
 			post = post + "<title type='text'>" + System.Security.SecurityElement.Escape (subject) + "</title>";
 			post = post + "<content type='html'>" + System.Security.SecurityElement.Escape (body) + "</content>";
 			post = post + "<author><name>" + System.Security.SecurityElement.Escape (((BloggerUser) parent).realname) + "</name>";

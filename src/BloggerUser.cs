@@ -61,7 +61,7 @@ namespace XPost
 			if (response == null)
 				return false;
 			
-			if ((int)response.StatusCode == 200)
+			if (response.StatusCode == HttpStatusCode.OK)
 			{
 				string line;
 				

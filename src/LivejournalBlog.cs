@@ -32,7 +32,7 @@ namespace XPost
 			
 			System.Console.WriteLine ("Chal: " + challenge);
 			
-			WebRequest request = WebRequest.Create ("http://www.livejournal.com/interface/xmlrpc");
+			WebRequest request = WebRequest.Create (LivejournalUser.xmlrpcaddr);
 			
 			request.Method = "POST";
 			request.ContentType = "text/xml";

@@ -121,8 +121,6 @@ namespace XPost
 
 			while (vsplace.Success)
 			{
-				viewState = vsplace.Value;
-
 				viewState = vsplace.Value.Substring(vsplace.Value.IndexOf('=') + 2, vsplace.Value.LastIndexOf('"') - (vsplace.Value.IndexOf('=') + 2));
 
 				vsplace = vsplace.NextMatch();
@@ -168,7 +166,7 @@ namespace XPost
 			}
 			response.Close();
 
-			if ((int)response.StatusCode == 302 || response.ResponseUri.ToString().Equals("http://dash.xanga.com/"))
+			if (response.StatusCode == HttpStatusCode.Found || response.ResponseUri.ToString().Equals("http://dash.xanga.com/"))
 			{
 				return true;
 			}

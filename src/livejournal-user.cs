@@ -120,11 +120,11 @@ namespace XPost {
 
 		public static string md5 (string s) {
 		    MD5CryptoServiceProvider crypto = new MD5CryptoServiceProvider();
-		    Byte[] bytesToHash = ASCIIEncoding.UTF8.GetBytes (s);
+		    Byte[] bytesToHash = Encoding.UTF8.GetBytes (s);
 		    bytesToHash = crypto.ComputeHash (bytesToHash);
 
 		    s = "";
-		    for (int i=0; i<bytesToHash.Length; i++) s += bytesToHash [i].ToString ("x2").ToLower();
+		    for (int i=0; i<bytesToHash.Length; i++) s += bytesToHash [i].ToString ("x2");
 		    return s;
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using System.Reflection;
 
 namespace XPost 
 {
@@ -18,7 +17,7 @@ namespace XPost
                 PostView ptg = new PostView (xpu);
                 Add (ptg);
 
-            	Icon = new Gdk.Pixbuf ((Assembly) null, "xposticon32.ico");
+            	Icon = new Gdk.Pixbuf (null, "xposticon32.ico");
 
                 Destroyed += new EventHandler (OnDeleteEvent);
                 Title = "XPost";
