@@ -7,7 +7,7 @@ namespace XPost
 	{
 		XPostUser xpu;
 		ListStore users;
-		TreeView tv;
+		TreeView view;
 		BlogList blogList;
 		Button removeButton;
 		
@@ -37,15 +37,13 @@ namespace XPost
 			Type[] columntypes = {typeof (Gdk.Pixbuf), typeof (string), typeof (string), typeof (BlogUser)};
 			users = new ListStore (columntypes);
 			
-			TreeView view = new TreeView (users);
+			view = new TreeView (users);
 			
 			view.AppendColumn ("Icon", new CellRendererPixbuf (), "pixbuf", 0);
 			view.AppendColumn ("Username", new CellRendererText (), "text", 1);
 			view.AppendColumn ("Acct Type", new CellRendererText (), "text", 2);
 			
 			view.HeadersVisible = true;
-			
-			tv = view;
 			
 			try
 			{
@@ -80,7 +78,7 @@ namespace XPost
 		
 		void removeSelectedBlog (object o, EventArgs ea)
 		{
-			TreeSelection selection = tv.Selection;
+			TreeSelection selection = view.Selection;
 			TreeIter iter;
 			TreeModel model;
 			

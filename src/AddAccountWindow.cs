@@ -8,18 +8,18 @@ namespace XPost
 		bool addrBar;
 		XPostUser xpu;
 		AccountManagementWindow amw;
-		BlogUser b;
+		BlogUser blogUser;
 		Entry usernamebox;
 		Entry passwordbox;
 		Entry urlbox;
 		Button addbutton;
 		
-		public AddAccountWindow (BlogUser b, XPostUser xpu, bool showAddrBar, AccountManagementWindow amw) : 
-				base (String.Concat ("Add ",b.blogTypeName (),
+		public AddAccountWindow (BlogUser blogUser, XPostUser xpu, bool showAddrBar, AccountManagementWindow amw) : 
+				base (String.Concat ("Add ",blogUser.blogTypeName (),
 						       " Account"))
 		{
 			addrBar = showAddrBar;
-			this.b = b;
+			this.blogUser = blogUser;
 			this.amw = amw;
 			this.xpu = xpu;
 			
@@ -78,15 +78,15 @@ namespace XPost
 		
 		void authClicked (object o, EventArgs ae)
 		{
-			b.username = usernamebox.Text;
-			b.password = passwordbox.Text;
+			blogUser.username = usernamebox.Text;
+			blogUser.password = passwordbox.Text;
 			
 			if (addrBar)
 			{
-				b.setSubmitAddress (urlbox.Text);
+				blogUser.setSubmitAddress (urlbox.Text);
 			}
 			
-			if (b.authenticate ())
+			if (blogUser.authenticate ())
 			{
 				System.Console.WriteLine ("Authentication successful");
 				addbutton.Sensitive = true;
@@ -95,7 +95,7 @@ namespace XPost
 		
 		void addaccount (object o, EventArgs ae)
 		{
-			xpu.blogUsers.Add (b);
+			xpu.blogUsers.Add (blogUser);
 			amw.refresh ();
 			xpu.save (Util.getSaveLoadFile ());
 			this.Destroy ();

@@ -23,10 +23,10 @@ namespace XPost
 			
 			for (int i = 0; i < blogUsers.Count; i++)
 			{
-				ArrayList bo = ((BlogUser)blogUsers[i]).getBlogs();
-				if (bo == null)
+				ArrayList userBlogs = ((BlogUser)blogUsers[i]).getBlogs();
+				if (userBlogs == null)
 					continue;
-				al.AddRange(bo);
+				al.AddRange(userBlogs);
 			}
 			
 			return al;

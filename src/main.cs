@@ -5,7 +5,7 @@ namespace XPost {
     class MainClass {
         public static void Main (string[] args) {
 
-System.Net.ServicePointManager.CertificatePolicy = new TrustAllCertificatesPolicy();
+System.Net.ServicePointManager.CertificatePolicy = new ValidCertificatesPolicy();
 
             string loadfile = Util.getSaveLoadFile();
             Console.WriteLine ("Looking for save file: \t" + loadfile);

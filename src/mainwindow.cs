@@ -14,8 +14,8 @@ namespace XPost
                     xpu = XPostUser.load (filename);
                 }
 
-                PostView ptg = new PostView (xpu);
-                Add (ptg);
+                PostView postView = new PostView (xpu);
+                Add (postView);
 
             	Icon = new Gdk.Pixbuf (null, "xposticon32.ico");
 

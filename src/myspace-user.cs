@@ -65,10 +65,10 @@ namespace XPost {
 		    blogs = new ArrayList();
 		    blogs.Add (new MyspaceBlog (this));
 
-                    string torv = rd.ReadToEnd();
-                    Console.WriteLine (torv);
+                    string page = rd.ReadToEnd();
+                    Console.WriteLine (page);
 
-                    return torv.IndexOf ("My Blog URL") >= 0;
+                    return page.IndexOf ("My Blog URL") >= 0;
 		}
 
                 public string getToken (string url) {

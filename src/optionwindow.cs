@@ -42,10 +42,10 @@ namespace XPost {
             footer.Active = xpu.showFooter;
             sizer.Attach (footer, 0, 1, 1, 2);
             
-            Button sbutt = new Button ("Done");
-            sbutt.Clicked += done;
+            Button doneButton = new Button ("Done");
+            doneButton.Clicked += done;
 
-            sizer.Attach (sbutt, 3, 6, 4, 6);
+            sizer.Attach (doneButton, 3, 6, 4, 6);
             
              Destroyed += done;
             

@@ -20,7 +20,7 @@ namespace XPost.Tests
 			if (!initialized)
 			{
 				Application.Init ();
-				System.Net.ServicePointManager.CertificatePolicy = new TrustAllCertificatesPolicy ();
+				System.Net.ServicePointManager.CertificatePolicy = new ValidCertificatesPolicy ();
 				GLib.ExceptionManager.UnhandledException += delegate (GLib.UnhandledExceptionArgs args) {
 					args.ExitApplication = false;
 					thrown = (Exception) args.ExceptionObject;

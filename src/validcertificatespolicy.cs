@@ -3,9 +3,9 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace XPost
 {
-    public class TrustAllCertificatesPolicy : ICertificatePolicy
+    public class ValidCertificatesPolicy : ICertificatePolicy
     {
-        public TrustAllCertificatesPolicy()
+        public ValidCertificatesPolicy()
         {
         }
         public bool CheckValidationResult (ServicePoint sp, X509Certificate cert, WebRequest req, int problem) {
