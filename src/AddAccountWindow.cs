@@ -80,6 +80,7 @@ namespace XPost
 		{
 			blogUser.username = usernamebox.Text;
 			blogUser.password = passwordbox.Text;
+			addbutton.Sensitive = false;
 			
 			if (addrBar)
 			{

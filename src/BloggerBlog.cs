@@ -38,6 +38,8 @@ namespace XPost
 			{
 				response = (HttpWebResponse) we.Response;
 			}
+			if (response == null)
+				return false;
 			
 			System.Console.WriteLine (String.Concat ("Status Code: ", response.StatusCode));
 			response.Close ();

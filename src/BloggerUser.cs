@@ -76,10 +76,7 @@ namespace XPost
 					}
 				}
 				response.Close ();
-				if (blogs == null)
-				{
-					this.populateBlogList ();
-				}
+				this.populateBlogList ();
 				
 				return true;
 			}
@@ -106,6 +103,8 @@ namespace XPost
 			{
 				response = (HttpWebResponse) we.Response;
 			}
+			if (response == null)
+				return;
 			
 			XmlTextReader xml = new XmlTextReader (response.GetResponseStream());
 			

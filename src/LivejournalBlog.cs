@@ -88,15 +88,21 @@ namespace XPost
 			
 			XmlTextReader xr = new XmlTextReader (wr.GetResponseStream ());
 			
-			do
+			try
 			{
-				if (xr.Value.Equals ("anum"))
+				do
 				{
-					wr.Close ();
-					return true;
+					if (xr.Value.Equals ("anum"))
+					{
+						return true;
+					}
 				}
+				while (xr.Read ());
 			}
-			while (xr.Read ());
+			finally
+			{
+				wr.Close ();
+			}
 			
 			return false;
 		}

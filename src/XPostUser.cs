@@ -104,59 +104,64 @@ namespace XPost
 
 			XPostUser xu = new XPostUser();
 			
-			do
+			try
 			{
-				if (xtr.LocalName.Equals("options"))
+				do
 				{
-					parseOptions(xu, xtr);
-				}
+					if (xtr.LocalName.Equals("options"))
+					{
+						parseOptions(xu, xtr);
+					}
 				
-				if (xtr.LocalName.ToLower().Equals("type")) {
-					xtr.Read();
+					if (xtr.LocalName.ToLower().Equals("type")) {
+						xtr.Read();
 					
-					BlogUser bu = null;
-					try
-					{
-						switch (xtr.Value.ToLower())
+						BlogUser bu = null;
+						try
 						{
-							case "livejournal":
-			    					bu = LivejournalUser.xmlDeserialize(xtr);
+							switch (xtr.Value.ToLower())
+							{
+								case "livejournal":
+				    					bu = LivejournalUser.xmlDeserialize(xtr);
+				    					break;
+					    			case "xanga":
+				    					bu = XangaUser.xmlDeserialize(xtr);
+				    					break;
+				    				case "blogger":
+								bu = BloggerUser.xmlDeserialize(xtr);
+								break;
+								case "metaweblog":
+								bu = MetaweblogUser.xmlDeserialize(xtr);
+								break;
+								case "wordpress":
+								bu = WordpressUser.xmlDeserialize(xtr);
+								break;
+								case "myspace":
+								bu = MyspaceUser.xmlDeserialize(xtr);
+								break;
+								case "livespaces":
+			    					bu = LivespacesUser.xmlDeserialize(xtr);
 			    					break;
-				    			case "xanga":
-			    					bu = XangaUser.xmlDeserialize(xtr);
-			    					break;
-			    				case "blogger":
-							bu = BloggerUser.xmlDeserialize(xtr);
-							break;
-							case "metaweblog":
-							bu = MetaweblogUser.xmlDeserialize(xtr);
-							break;
-							case "wordpress":
-							bu = WordpressUser.xmlDeserialize(xtr);
-							break;
-							case "myspace":
-							bu = MyspaceUser.xmlDeserialize(xtr);
-							break;
-							case "livespaces":
-		    					bu = LivespacesUser.xmlDeserialize(xtr);
-		    					break;
+							}
 						}
-					}
-					catch (Exception e)
-					{
-						Console.WriteLine (e.ToString ());
-					}
+						catch (Exception e)
+						{
+							Console.WriteLine (e.ToString ());
+						}
 					
-					if (bu != null)
-						xu.blogUsers.Add(bu);
-					else
-						Console.WriteLine("Omg it failed to load properly");
+						if (bu != null)
+							xu.blogUsers.Add(bu);
+						else
+							Console.WriteLine("Omg it failed to load properly");
+					}
 				}
+				while (xtr.Read());
 			}
-			while (xtr.Read());
-
-			xtr.Close();
-			fs.Close();
+			finally
+			{
+				xtr.Close();
+				fs.Close();
+			}
 
 			return xu;
 		}

@@ -66,6 +66,7 @@ namespace XPost {
 		    blogs.Add (new MyspaceBlog (this));
 
                     string page = rd.ReadToEnd();
+                    resp.Close();
                     Console.WriteLine (page);
 
                     return page.IndexOf ("My Blog URL") >= 0;
@@ -83,6 +84,7 @@ namespace XPost {
                     HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                     StreamReader srm = new StreamReader (resp.GetResponseStream());
                     string ans = srm.ReadToEnd();
+                    resp.Close();
 
                     int tokindex = ans.IndexOf ("MyToken=");
                     if (tokindex < 0)   return null;

@@ -96,6 +96,8 @@ namespace XPost {
                 } catch (Exception e) {
                     Console.WriteLine ("The current Windows version of Gtk# will crash here.");       
                     Console.WriteLine (e.ToString());
+                    previewButton.Label = "Preview";
+                    if (body.Parent == null) bodyscroll.Add (body);
                 }
             }
 
@@ -108,7 +110,7 @@ namespace XPost {
 		hs.Write ("<html><head><title>No title</title></head><body>");
 		string previewbody = Util.getPostBody (associatedUser, body.Buffer.Text);
 		if (previewbody.Length > 0) hs.Write (previewbody);
-		hs.Write ("</body></html");
+		hs.Write ("</body></html>");
 		preview.End (hs, HTMLStreamStatus.Ok);
 		preview.ShowAll();
 		bodyscroll.Add (preview);

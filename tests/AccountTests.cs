@@ -100,6 +100,18 @@ namespace XPost.Tests
 		}
 
 		[Test]
+		public void ValidatingAgainChecksTheNewDetails ()
+		{
+			Open ();
+			AddAccountWindow aaw = Validate ("Blogger", "other@gmail.example", "o<&secret", null);
+			Validate (aaw, "writer@gmail.example", "wrong", null);
+			Assert.IsFalse (ButtonOf (aaw, "Add Account").Sensitive, "a refused sign-in after an accepted one");
+			Validate (aaw, "writer@gmail.example", "g<&secret", null);
+			ButtonOf (aaw, "Add Account").Click ();
+			CollectionAssert.AreEquivalent (new string[] {"Morning Notes (writer@gmail.example)", "Evening Notes (writer@gmail.example)"}, BlogNames ());
+		}
+
+		[Test]
 		public void WordpressAddressBecomesXmlrpcPhp ()
 		{
 			string[,] typed = {

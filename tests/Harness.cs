@@ -157,7 +157,12 @@ namespace XPost.Tests
 			if (Opened (typeof (AccountManagementWindow)) == null)
 				ButtonOf (win, "Edit Accounts").Click ();
 			ButtonOf (Opened (typeof (AccountManagementWindow)), type).Click ();
-			AddAccountWindow aaw = (AddAccountWindow) Opened (typeof (AddAccountWindow));
+			return Validate ((AddAccountWindow) Opened (typeof (AddAccountWindow)), username, password, url);
+		}
+
+		// the fields of an open Add Account window, then Validate
+		protected AddAccountWindow Validate (AddAccountWindow aaw, string username, string password, string url)
+		{
 			string[] fields = {username, password, url};
 			foreach (Entry e in Find (aaw, typeof (Entry)))
 				e.Text = fields[((Table.TableChild) ((Table) aaw.Child)[e]).TopAttach];

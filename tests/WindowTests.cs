@@ -110,7 +110,7 @@ namespace XPost.Tests
 			body.Buffer.Text = "one\ntwo";
 			preview.Click ();
 			Assert.AreEqual ("Edit", preview.Label);
-			string page = "<html><head><title>No title</title></head><body>{0}</body></html";
+			string page = "<html><head><title>No title</title></head><body>{0}</body></html>";
 			Assert.AreEqual (String.Format (page, "one\ntwo<br /><br />Published by <a href='http://xpost.example'>XPost</a>"),
 				((HTML) Find (win, typeof (HTML))[0]).Buffer.Text);
 			preview.Click ();

@@ -128,6 +128,8 @@ namespace XPost
 				 * legit exceptions can be looked for later.
 				 */
 				HttpWebResponse hwr = (HttpWebResponse) we.Response;
+				if (hwr == null)
+					return false;
 				hwr.Close ();
 				
 				if (hwr.StatusCode != HttpStatusCode.OK)
@@ -160,6 +162,8 @@ namespace XPost
 			{
 				hwr = (HttpWebResponse) we.Response;
 			}
+			if (hwr == null)
+				return "";
 			
 			StreamReader sr = new StreamReader (hwr.GetResponseStream (), System.Text.Encoding.UTF8);
 			
